@@ -28,7 +28,7 @@ internal static class LauncherDrawing {
     /// </summary>
     internal static void Text(System.Drawing.Graphics g, string text, float size,
             System.Drawing.FontStyle style, System.Drawing.Color color,
-            System.Drawing.RectangleF bounds, System.Drawing.StringAlignment align) {
+            System.Drawing.RectangleF bounds, System.Drawing.StringAlignment align = System.Drawing.StringAlignment.Near) {
         using (var font = new Font("Segoe UI", size, style,
                 System.Drawing.GraphicsUnit.Pixel))
         using (var brush = new SolidBrush(color))
