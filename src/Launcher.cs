@@ -4,6 +4,9 @@ using System.Configuration;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.IO;
+using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 
 /// <summary>
@@ -23,6 +26,11 @@ internal sealed class Launcher : Form
     private readonly LauncherActionButton[] pages = new LauncherActionButton[4];
     private readonly LauncherActionButton[] languages = new LauncherActionButton[3];
     private readonly LauncherCommunityView community;
+    private readonly LauncherContentCatalog catalog;
+    private readonly string catalogError;
+    // One list and one details pane serve the quests, events and calendar pages.
+    private readonly ListBox list = new ListBox { Name = "ContentList", DrawMode = DrawMode.OwnerDrawFixed, IntegralHeight = false, BorderStyle = BorderStyle.None, BackColor = LauncherDrawing.Panel };
+    private readonly TextBox details = new TextBox { Name = "ContentDetails", Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, BorderStyle = BorderStyle.None, BackColor = LauncherDrawing.Panel, ForeColor = LauncherDrawing.Ink };
     private int page;
     [STAThread]
     private static void Main(string[] args)
@@ -57,6 +65,16 @@ internal sealed class Launcher : Form
             languages[i].Text = code.ToUpperInvariant();
         }
         community = new LauncherCommunityView(this);
+        // A demonstration catalog is only accepted when the program was started with --preview.
+        try { catalog = LauncherContentCatalog.Parse(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "content.json")), args.Contains("--preview")); }
+        catch (IOException ex) { catalogError = ex.Message; }
+        catch (FormatException ex) { catalogError = ex.Message; }
+        list.ItemHeight = (int)(46 * scale);
+        list.DrawItem += DrawListItem;
+        list.SelectedIndexChanged += (s, e) => details.Text = list.SelectedItem == null ? "" : Describe(((LauncherContentListItem)list.SelectedItem).Value);
+        details.Font = new Font("Segoe UI", 13 * scale, GraphicsUnit.Pixel);
+        Controls.Add(list);
+        Controls.Add(details);
         ApplyLanguage();
     }
     private string L(string pt, string en, string es) => ContentLanguage == "en" ? en : ContentLanguage == "es" ? es : pt;
@@ -74,7 +92,53 @@ internal sealed class Launcher : Form
         page = index;
         for (int i = 0; i < pages.Length; i++) pages[i].Selected = i == index;
         community.SetVisible(index == 3);
+        list.Items.Clear();
+        if (catalog != null && index == 0) foreach (LauncherQuest quest in catalog.Quests) list.Items.Add(new LauncherContentListItem { Title = quest.Title, Subtitle = quest.Summary, Value = quest });
+        if (catalog != null && index == 1) foreach (LauncherEvent item in catalog.Events) list.Items.Add(new LauncherContentListItem { Title = item.Title, Subtitle = item.Summary, Value = item });
+        // Without a catalog, its pages show the reason in place of the list.
+        bool failed = catalog == null && index < 2;
+        list.Visible = index != 3 && !failed;
+        details.Visible = index != 3;
+        details.Text = failed ? catalogError : "";
+        ContentPosition(list, 44, 253, 336, 305);
+        ContentPosition(details, failed ? 44 : 392, 253, failed ? 746 : 398, 305);
+        if (list.Items.Count > 0) list.SelectedIndex = 0;
         Invalidate(true);
+    }
+    /// <summary>
+    /// The words the launcher adds follow ContentLanguage; the catalog's own texts stay as written.
+    /// </summary>
+    private string Describe(object value)
+    {
+        LauncherQuest quest = value as LauncherQuest;
+        LauncherEvent item = value as LauncherEvent;
+        StringBuilder text = new StringBuilder();
+        text.AppendLine(quest != null ? quest.Details : item.Details).AppendLine();
+        if (quest != null)
+        {
+            text.AppendLine(L("Categoria", "Category", "Categoría") + ": " + quest.Category);
+            text.AppendLine(L("Disponibilidade", "Availability", "Disponibilidad") + ": " + quest.Availability);
+        }
+        else text.AppendLine(L("Agenda", "Schedule", "Programación") + ": " + item.ScheduleState);
+        text.AppendLine(L("Pré-requisitos", "Prerequisites", "Requisitos previos") + ": " + string.Join(", ", quest != null ? quest.Prerequisites : item.Prerequisites));
+        text.AppendLine(L("Recompensas", "Rewards", "Recompensas") + ": " + string.Join(", ", quest != null ? quest.Rewards : item.Rewards));
+        if (item != null)
+        {
+            text.AppendLine(L("Ocorrências", "Occurrences", "Ocurrencias") + " (" + catalog.TimeZoneId + "):");
+            foreach (LauncherOccurrence occurrence in catalog.Occurrences.Where(o => o.EventId == item.Id))
+                text.AppendLine("- " + Local(occurrence.StartsAtUtc) + (occurrence.EndsAtUtc.HasValue ? " – " + Local(occurrence.EndsAtUtc.Value) : "") + " · " + occurrence.State);
+        }
+        return text.ToString();
+    }
+    private string Local(DateTime utc) => TimeZoneInfo.ConvertTimeFromUtc(utc, catalog.Zone).ToString("yyyy-MM-dd HH:mm");
+    private void DrawListItem(object sender, DrawItemEventArgs e)
+    {
+        if (e.Index < 0) return;
+        LauncherContentListItem item = (LauncherContentListItem)list.Items[e.Index];
+        using (SolidBrush back = new SolidBrush((e.State & DrawItemState.Selected) != 0 ? Color.FromArgb(52, 33, 80) : LauncherDrawing.Panel)) e.Graphics.FillRectangle(back, e.Bounds);
+        RectangleF r = e.Bounds;
+        LauncherDrawing.Text(e.Graphics, item.Title, 14 * scale, FontStyle.Bold, LauncherDrawing.Ink, new RectangleF(r.X + 10 * scale, r.Y + 3 * scale, r.Width - 20 * scale, 22 * scale));
+        LauncherDrawing.Text(e.Graphics, item.Subtitle, 12 * scale, FontStyle.Regular, LauncherDrawing.Muted, new RectangleF(r.X + 10 * scale, r.Y + 24 * scale, r.Width - 20 * scale, 18 * scale));
     }
     internal LauncherActionButton AddContentAction(string name, EventHandler click)
     {

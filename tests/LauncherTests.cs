@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 
 public class LauncherTests
@@ -21,5 +24,44 @@ public class LauncherTests
             Action(launcher, "Language_pt").PerformClick();
             Assert.Equal("Site oficial  ↗", platforms[0].Text);
         }
+    }
+}
+
+public class CatalogPageTests
+{
+    static readonly string Shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "content.json");
+
+    static LauncherContentListItem[] Items(Launcher launcher) => ((ListBox)launcher.Controls["ContentList"]).Items.Cast<LauncherContentListItem>().ToArray();
+
+    [Fact]
+    public void ShippedCatalogFillsTheQuestsAndEventsPages()
+    {
+        using (Launcher launcher = new Launcher(new string[0]))
+        {
+            launcher.Show();
+            Assert.Equal(new[] { "First steps", "Stone breaker", "Spider dungeon" }, Items(launcher).Select(i => i.Title));
+            ((LauncherActionButton)launcher.Controls["Page_events"]).PerformClick();
+            Assert.Equal("Arena night", Items(launcher)[0].Title);
+            // The occurrence starts at 23:00 UTC, 20:00 in America/Sao_Paulo.
+            Assert.Contains("2027-01-09 20:00 – 2027-01-09 22:00 · confirmed", launcher.Controls["ContentDetails"].Text);
+        }
+    }
+
+    [Fact]
+    public void DemoCatalogIsRefusedWithoutPreviewAndListedWithIt()
+    {
+        string shipped = File.ReadAllText(Shipped);
+        try
+        {
+            File.WriteAllText(Shipped, shipped.Replace("\"demo\": false", "\"demo\": true"));
+            using (Launcher launcher = new Launcher(new string[0]))
+            {
+                Assert.Empty(Items(launcher));
+                Assert.Contains("preview mode", launcher.Controls["ContentDetails"].Text);
+            }
+            using (Launcher launcher = new Launcher(new[] { "--preview" }))
+                Assert.Equal(3, Items(launcher).Length);
+        }
+        finally { File.WriteAllText(Shipped, shipped); }
     }
 }
