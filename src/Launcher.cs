@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -28,6 +29,7 @@ internal sealed class Launcher : Form
     private readonly LauncherCommunityView community;
     private readonly LauncherContentCatalog catalog;
     private readonly string catalogError;
+    private readonly LauncherWeeklyCalendar calendar = LauncherWeeklyCalendar.Embedded();
     // One list and one details pane serve the quests, events and calendar pages.
     private readonly ListBox list = new ListBox { Name = "ContentList", DrawMode = DrawMode.OwnerDrawFixed, IntegralHeight = false, BorderStyle = BorderStyle.None, BackColor = LauncherDrawing.Panel };
     private readonly TextBox details = new TextBox { Name = "ContentDetails", Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, BorderStyle = BorderStyle.None, BackColor = LauncherDrawing.Panel, ForeColor = LauncherDrawing.Ink };
@@ -95,6 +97,16 @@ internal sealed class Launcher : Form
         list.Items.Clear();
         if (catalog != null && index == 0) foreach (LauncherQuest quest in catalog.Quests) list.Items.Add(new LauncherContentListItem { Title = quest.Title, Subtitle = quest.Summary, Value = quest });
         if (catalog != null && index == 1) foreach (LauncherEvent item in catalog.Events) list.Items.Add(new LauncherContentListItem { Title = item.Title, Subtitle = item.Summary, Value = item });
+        if (index == 2)
+        {
+            // Seven days from today in the calendar's zone, each with the events on that day.
+            CultureInfo culture = CultureInfo.GetCultureInfo(L("pt-BR", "en-US", "es-ES"));
+            DateTime today = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, calendar.Zone).Date;
+            for (DateTime day = today; day < today.AddDays(7); day = day.AddDays(1))
+                foreach (LauncherWeeklyEvent weekly in calendar.Events.Where(w => w.On(day)))
+                    list.Items.Add(new LauncherContentListItem { Title = weekly.Title(ContentLanguage), Value = weekly,
+                        Subtitle = day.ToString("dddd, d MMMM", culture) + (weekly.TimeLocal == null ? "" : " · " + weekly.TimeLocal + (weekly.EndTimeLocal == null ? "" : "–" + weekly.EndTimeLocal)) });
+        }
         // Without a catalog, its pages show the reason in place of the list.
         bool failed = catalog == null && index < 2;
         list.Visible = index != 3 && !failed;
@@ -110,6 +122,8 @@ internal sealed class Launcher : Form
     /// </summary>
     private string Describe(object value)
     {
+        LauncherWeeklyEvent weekly = value as LauncherWeeklyEvent;
+        if (weekly != null) return weekly.Description(ContentLanguage);
         LauncherQuest quest = value as LauncherQuest;
         LauncherEvent item = value as LauncherEvent;
         StringBuilder text = new StringBuilder();

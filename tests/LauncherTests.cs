@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -27,7 +28,7 @@ public class LauncherTests
     }
 }
 
-public class CatalogPageTests
+public class ContentPageTests
 {
     static readonly string Shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "content.json");
 
@@ -63,5 +64,25 @@ public class CatalogPageTests
                 Assert.Equal(3, Items(launcher).Length);
         }
         finally { File.WriteAllText(Shipped, shipped); }
+    }
+
+    [Fact]
+    public void ShippedCalendarFillsTheWeekInTheChosenLanguage()
+    {
+        LauncherWeeklyCalendar calendar = LauncherWeeklyCalendar.Embedded();
+        Assert.Equal(new[] { "arena-duel", "daily-boss", "new-year-party" }, calendar.Events.Select(e => e.Id));
+        using (Launcher launcher = new Launcher(new string[0]))
+        {
+            launcher.Show();
+            ((LauncherActionButton)launcher.Controls["Language_es"]).PerformClick();
+            ((LauncherActionButton)launcher.Controls["Page_calendar"]).PerformClick();
+            LauncherContentListItem[] items = Items(launcher);
+            // Any seven days hold the daily boss seven times and the Tuesday and Thursday duel twice.
+            Assert.Equal(7, items.Count(i => i.Title == "Jefe diario"));
+            Assert.Equal(2, items.Count(i => i.Title == "Duelo en la arena"));
+            DateTime today = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, calendar.Zone).Date;
+            Assert.StartsWith(today.ToString("dddd", CultureInfo.GetCultureInfo("es-ES")), items[0].Subtitle);
+            Assert.Equal(calendar.Events.Single(e => e.Title("es") == items[0].Title).Description("es"), launcher.Controls["ContentDetails"].Text);
+        }
     }
 }
