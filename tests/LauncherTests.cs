@@ -7,7 +7,7 @@ using Xunit;
 
 public class LauncherTests
 {
-    static LauncherActionButton Action(Launcher launcher, string name) => (LauncherActionButton)launcher.Controls[name];
+    internal static LauncherActionButton Action(Launcher launcher, string name) => (LauncherActionButton)launcher.Controls[name];
 
     [Fact]
     public void CommunityPageShowsTheLinksAndFollowsTheLanguage()
@@ -41,7 +41,7 @@ public class ContentPageTests
         {
             launcher.Show();
             Assert.Equal(new[] { "First steps", "Stone breaker", "Spider dungeon" }, Items(launcher).Select(i => i.Title));
-            ((LauncherActionButton)launcher.Controls["Page_events"]).PerformClick();
+            LauncherTests.Action(launcher, "Page_events").PerformClick();
             Assert.Equal("Arena night", Items(launcher)[0].Title);
             // The occurrence starts at 23:00 UTC, 20:00 in America/Sao_Paulo.
             Assert.Contains("2027-01-09 20:00 – 2027-01-09 22:00 · confirmed", launcher.Controls["ContentDetails"].Text);
@@ -74,8 +74,8 @@ public class ContentPageTests
         using (Launcher launcher = new Launcher(new string[0]))
         {
             launcher.Show();
-            ((LauncherActionButton)launcher.Controls["Language_es"]).PerformClick();
-            ((LauncherActionButton)launcher.Controls["Page_calendar"]).PerformClick();
+            LauncherTests.Action(launcher, "Language_es").PerformClick();
+            LauncherTests.Action(launcher, "Page_calendar").PerformClick();
             LauncherContentListItem[] items = Items(launcher);
             // Any seven days hold the daily boss seven times and the Tuesday and Thursday duel twice.
             Assert.Equal(7, items.Count(i => i.Title == "Jefe diario"));
