@@ -341,7 +341,7 @@ internal sealed class LauncherContentCatalog {
         }
         for (int i = 0; i < text.Length; ++i) {
             char c = text[i];
-            if (Char.IsControl(c) || Char.GetUnicodeCategory(c) == UnicodeCategory.Format
+            if (Char.IsControl(c) || Char.GetUnicodeCategory(text, i) == UnicodeCategory.Format
                     || c == '<' || c == '>') {
                 throw Invalid(context + " plain text");
             }

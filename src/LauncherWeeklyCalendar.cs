@@ -52,7 +52,7 @@ internal sealed class LauncherWeeklyCalendar
             char ch = text[i];
             // && binds tighter than ||, so only the control-character test is exempted for
             // newline.
-            if (Char.IsControl(ch) && ch != '\n' || Char.GetUnicodeCategory(ch) == UnicodeCategory.Format || ch == '<' || ch == '>') throw Invalid("Plain text");
+            if (Char.IsControl(ch) && ch != '\n' || Char.GetUnicodeCategory(text, i) == UnicodeCategory.Format || ch == '<' || ch == '>') throw Invalid("Plain text");
             // A high surrogate must be followed by a low one, which is then skipped; a lone low
             // surrogate fails.
             if (Char.IsHighSurrogate(ch)) { if (++i >= text.Length || !Char.IsLowSurrogate(text[i])) throw Invalid("Unicode"); }
