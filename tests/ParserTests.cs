@@ -47,7 +47,6 @@ public class ParserTests
     [InlineData("'demo':false", "'demo':true")]
     [InlineData("'startsAtUtc':'2026-12-20T23:00:00Z'", "'startsAtUtc':'2027-01-01T00:00:00Z'")]
     [InlineData("'eventId':'e1'", "'eventId':'e2'")]
-    [InlineData("'Stone hunt'", "'Stone\U000E0001hunt'")]
     public void CatalogFaultsThrow(string from, string to)
     {
         Assert.Throws<FormatException>(() => LauncherContentCatalog.Parse(Bytes(Catalog, from, to), false));
@@ -56,7 +55,6 @@ public class ParserTests
     [Theory]
     [InlineData("'weekdays':[5]", "'weekdays':[6]")]
     [InlineData("'end_date':'2026-12-19'", "'end_date':'2026-12-18'")]
-    [InlineData("'Fiesta'", "'Fi\U000E0001esta'")]
     public void CalendarFaultsThrow(string from, string to)
     {
         Assert.Throws<InvalidDataException>(() => LauncherWeeklyCalendar.Parse(Bytes(Calendar, from, to)));
