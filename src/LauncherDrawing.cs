@@ -10,9 +10,8 @@ internal static class LauncherDrawing {
     /// Rounded rectangle. The diameter is capped at the shorter side so that the corner arcs never
     /// overlap: a 100×20 rectangle with radius 12 gets a diameter of 20, giving fully round ends.
     /// </summary>
-    internal static System.Drawing.Drawing2D.GraphicsPath Round(
-            System.Drawing.RectangleF r, float radius) {
-        var path = new System.Drawing.Drawing2D.GraphicsPath();
+    internal static GraphicsPath Round(RectangleF r, float radius) {
+        var path = new GraphicsPath();
         float diameter = Math.Min(radius * 2f, Math.Min(r.Width, r.Height));
         path.AddArc(r.X, r.Y, diameter, diameter, 180f, 90f);
         path.AddArc(r.Right - diameter, r.Y, diameter, diameter, 270f, 90f);
@@ -26,16 +25,16 @@ internal static class LauncherDrawing {
     /// Draws one line of text, centred vertically and cut with an ellipsis. size is in pixels, not
     /// points, so it does not change with the system DPI.
     /// </summary>
-    internal static void Text(System.Drawing.Graphics g, string text, float size,
-            System.Drawing.FontStyle style, System.Drawing.Color color,
-            System.Drawing.RectangleF bounds, System.Drawing.StringAlignment align = System.Drawing.StringAlignment.Near) {
+    internal static void Text(Graphics g, string text, float size,
+            FontStyle style, Color color,
+            RectangleF bounds, StringAlignment align = StringAlignment.Near) {
         using (var font = new Font("Segoe UI", size, style,
-                System.Drawing.GraphicsUnit.Pixel))
+                GraphicsUnit.Pixel))
         using (var brush = new SolidBrush(color))
-        using (var format = new System.Drawing.StringFormat()) {
+        using (var format = new StringFormat()) {
             format.Alignment = align;
-            format.LineAlignment = System.Drawing.StringAlignment.Center;
-            format.Trimming = System.Drawing.StringTrimming.EllipsisCharacter;
+            format.LineAlignment = StringAlignment.Center;
+            format.Trimming = StringTrimming.EllipsisCharacter;
             g.DrawString(text, font, brush, bounds, format);
         }
     }
@@ -44,27 +43,27 @@ internal static class LauncherDrawing {
     /// Loads an embedded image whose manifest name starts with "GemsLauncher.". It throws when that
     /// resource is missing.
     /// </summary>
-    internal static System.Drawing.Bitmap Asset(string name) {
-        System.IO.Stream source = System.Reflection.Assembly.GetExecutingAssembly()
+    internal static Bitmap Asset(string name) {
+        Stream source = Assembly.GetExecutingAssembly()
             .GetManifestResourceStream("GemsLauncher." + name);
         if (source == null) {
-            throw new System.InvalidOperationException("A arte do launcher nao foi encontrada.");
+            throw new InvalidOperationException("A arte do launcher nao foi encontrada.");
         }
         // GDI+ needs a stream-backed Bitmap's stream for as long as the Bitmap lives. Copying lets
         // both the stream and the decoded image be disposed here.
         using (source)
-        using (var decoded = new System.Drawing.Bitmap(source)) {
-            return new System.Drawing.Bitmap(decoded);
+        using (var decoded = new Bitmap(source)) {
+            return new Bitmap(decoded);
         }
     }
 
-    internal static readonly System.Drawing.Color Base = System.Drawing.Color.FromArgb(17, 16, 25);
-    internal static readonly System.Drawing.Color Panel = System.Drawing.Color.FromArgb(25, 22, 34);
-    internal static readonly System.Drawing.Color Violet = System.Drawing.Color.FromArgb(142, 72, 221);
-    internal static readonly System.Drawing.Color Orange = System.Drawing.Color.FromArgb(245, 140, 53);
-    internal static readonly System.Drawing.Color Gold = System.Drawing.Color.FromArgb(217, 177, 106);
-    internal static readonly System.Drawing.Color Ink = System.Drawing.Color.FromArgb(241, 233, 220);
-    internal static readonly System.Drawing.Color Muted = System.Drawing.Color.FromArgb(184, 173, 189);
+    internal static readonly Color Base = Color.FromArgb(17, 16, 25);
+    internal static readonly Color Panel = Color.FromArgb(25, 22, 34);
+    internal static readonly Color Violet = Color.FromArgb(142, 72, 221);
+    internal static readonly Color Orange = Color.FromArgb(245, 140, 53);
+    internal static readonly Color Gold = Color.FromArgb(217, 177, 106);
+    internal static readonly Color Ink = Color.FromArgb(241, 233, 220);
+    internal static readonly Color Muted = Color.FromArgb(184, 173, 189);
 }
 
 /// <summary>
@@ -82,11 +81,11 @@ internal sealed class LauncherActionButton : Button {
     public LauncherActionButton() {
         SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw |
             ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
-        FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+        FlatStyle = FlatStyle.Flat;
         FlatAppearance.BorderSize = 0;
         BackColor = LauncherDrawing.Panel;
         ForeColor = LauncherDrawing.Ink;
-        Cursor = System.Windows.Forms.Cursors.Hand;
+        Cursor = Cursors.Hand;
         UseMnemonic = true;
         TabStop = true;
     }
@@ -106,13 +105,13 @@ internal sealed class LauncherActionButton : Button {
         base.OnMouseLeave(e);
     }
 
-    protected override void OnMouseDown(System.Windows.Forms.MouseEventArgs e) {
+    protected override void OnMouseDown(MouseEventArgs e) {
         pressed = true;
         Invalidate();
         base.OnMouseDown(e);
     }
 
-    protected override void OnMouseUp(System.Windows.Forms.MouseEventArgs e) {
+    protected override void OnMouseUp(MouseEventArgs e) {
         pressed = false;
         Invalidate();
         base.OnMouseUp(e);
@@ -128,12 +127,12 @@ internal sealed class LauncherActionButton : Button {
         base.OnLostFocus(e);
     }
 
-    protected override void OnPaint(System.Windows.Forms.PaintEventArgs e) {
-        System.Drawing.Graphics g = e.Graphics;
-        g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+    protected override void OnPaint(PaintEventArgs e) {
+        Graphics g = e.Graphics;
+        g.SmoothingMode = SmoothingMode.AntiAlias;
         // Inset by one pixel and shrunk by three so the border pen stays inside the client area.
         // The size never drops below 1.
-        var r = new System.Drawing.RectangleF(1, 1,
+        var r = new RectangleF(1, 1,
             Math.Max(1, Width - 3), Math.Max(1, Height - 3));
         using (var path = LauncherDrawing.Round(r, Math.Max(4f, 9f * UiScale))) {
             var top = LauncherDrawing.Panel;
@@ -167,32 +166,32 @@ internal sealed class LauncherActionButton : Button {
                 bottom = Color.FromArgb(29, 26, 35);
                 border = Color.FromArgb(65, 57, 70);
             }
-            using (var fill = new System.Drawing.Drawing2D.LinearGradientBrush(
+            using (var fill = new LinearGradientBrush(
                     r, top, bottom, 90f)) {
                 g.FillPath(fill, path);
             }
-            using (var pen = new System.Drawing.Pen(border, Math.Max(1f, UiScale))) {
+            using (var pen = new Pen(border, Math.Max(1f, UiScale))) {
                 g.DrawPath(pen, path);
             }
         }
-        var bounds = new System.Drawing.Rectangle(3, 2, Width - 6, Height - 4);
+        var bounds = new Rectangle(3, 2, Width - 6, Height - 4);
         // Pixel sizes of 25 for Primary, 12 for Quiet and 14 otherwise, scaled. At UiScale 1.5,
         // Primary text is 37.5 px.
         float fontSize = (Primary ? 25 : Quiet ? 12 : 14) * UiScale;
-        using (var font = new System.Drawing.Font("Segoe UI", fontSize,
-                Primary ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular,
-                System.Drawing.GraphicsUnit.Pixel)) {
-            System.Windows.Forms.TextRenderer.DrawText(g, Text, font, bounds,
+        using (var font = new Font("Segoe UI", fontSize,
+                Primary ? FontStyle.Bold : FontStyle.Regular,
+                GraphicsUnit.Pixel)) {
+            TextRenderer.DrawText(g, Text, font, bounds,
                 Enabled ? (Primary ? Color.FromArgb(37, 21, 22) : LauncherDrawing.Ink)
                     : Color.FromArgb(125, 115, 132),
-                System.Windows.Forms.TextFormatFlags.EndEllipsis |
-                System.Windows.Forms.TextFormatFlags.HorizontalCenter |
-                System.Windows.Forms.TextFormatFlags.SingleLine |
-                System.Windows.Forms.TextFormatFlags.VerticalCenter);
+                TextFormatFlags.EndEllipsis |
+                TextFormatFlags.HorizontalCenter |
+                TextFormatFlags.SingleLine |
+                TextFormatFlags.VerticalCenter);
         }
         if (Focused) {
-            var inside = System.Drawing.Rectangle.Inflate(ClientRectangle, -6, -6);
-            System.Windows.Forms.ControlPaint.DrawFocusRectangle(g, inside, LauncherDrawing.Gold, BackColor);
+            var inside = Rectangle.Inflate(ClientRectangle, -6, -6);
+            ControlPaint.DrawFocusRectangle(g, inside, LauncherDrawing.Gold, BackColor);
         }
     }
 }
