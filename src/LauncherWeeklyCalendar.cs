@@ -142,58 +142,58 @@ internal sealed class LauncherWeeklyCalendar
     /// Any failure, including a missing resource, yields an empty calendar.
     /// </summary>
     internal static LauncherWeeklyCalendar Embedded()
-    { try { using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("GemsLauncher.calendar.json")) { if (stream == null) return new LauncherWeeklyCalendar(); using (MemoryStream copy = new MemoryStream()) { stream.CopyTo(copy); return LauncherWeeklyCalendar.Parse(copy.ToArray()); } } } catch { return new LauncherWeeklyCalendar(); } }
+    { try { using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("GemsLauncher.calendar.json")) { if (stream == null) return new LauncherWeeklyCalendar(); using (MemoryStream copy = new MemoryStream()) { stream.CopyTo(copy); return Parse(copy.ToArray()); } } } catch { return new LauncherWeeklyCalendar(); } }
     private sealed class StrictJson
     {
         private readonly string text; private int position;
         internal StrictJson(string input) { text = input; }
-        internal void Validate() { Value(1); White(); if (position != text.Length) throw LauncherWeeklyCalendar.Invalid("Trailing JSON content"); }
+        internal void Validate() { Value(1); White(); if (position != text.Length) throw Invalid("Trailing JSON content"); }
         private void White() { while (position < text.Length && (text[position] == ' ' || text[position] == '\t' || text[position] == '\r' || text[position] == '\n')) position++; }
         private bool Take(char c) { White(); if (position < text.Length && text[position] == c) { position++; return true; } return false; }
-        private void Need(char c) { if (!Take(c)) throw LauncherWeeklyCalendar.Invalid("JSON syntax"); }
+        private void Need(char c) { if (!Take(c)) throw Invalid("JSON syntax"); }
         private void Value(int depth)
         {
-            if (depth > 12) throw LauncherWeeklyCalendar.Invalid("JSON depth"); White(); if (position >= text.Length) throw LauncherWeeklyCalendar.Invalid("JSON value");
+            if (depth > 12) throw Invalid("JSON depth"); White(); if (position >= text.Length) throw Invalid("JSON value");
             char c = text[position];
             // After a comma another entry is required, so trailing commas fail; keys must be
             // unique within one object.
-            if (c == '{') { position++; HashSet<string> keys = new HashSet<string>(StringComparer.Ordinal); if (Take('}')) return; do { White(); string key = String(); if (!keys.Add(key)) throw LauncherWeeklyCalendar.Invalid("Duplicate JSON field"); Need(':'); Value(depth + 1); } while (Take(',')); Need('}'); }
+            if (c == '{') { position++; HashSet<string> keys = new HashSet<string>(StringComparer.Ordinal); if (Take('}')) return; do { White(); string key = String(); if (!keys.Add(key)) throw Invalid("Duplicate JSON field"); Need(':'); Value(depth + 1); } while (Take(',')); Need('}'); }
             else if (c == '[') { position++; if (Take(']')) return; do Value(depth + 1); while (Take(',')); Need(']'); }
             else if (c == '"') String(); else if (c == 't') Literal("true"); else if (c == 'f') Literal("false"); else if (c == 'n') Literal("null"); else Number();
         }
         private string String()
         {
-            if (position >= text.Length || text[position++] != '"') throw LauncherWeeklyCalendar.Invalid("JSON string");
+            if (position >= text.Length || text[position++] != '"') throw Invalid("JSON string");
             StringBuilder output = new StringBuilder();
             while (position < text.Length)
             {
-                char c = text[position++]; if (c == '"') { for (int i = 0; i < output.Length; i++) { if (Char.IsHighSurrogate(output[i])) { if (++i >= output.Length || !Char.IsLowSurrogate(output[i])) throw LauncherWeeklyCalendar.Invalid("JSON Unicode surrogate"); } else if (Char.IsLowSurrogate(output[i])) throw LauncherWeeklyCalendar.Invalid("JSON Unicode surrogate"); } return output.ToString(); }
-                if (c < 0x20) throw LauncherWeeklyCalendar.Invalid("JSON string control");
+                char c = text[position++]; if (c == '"') { for (int i = 0; i < output.Length; i++) { if (Char.IsHighSurrogate(output[i])) { if (++i >= output.Length || !Char.IsLowSurrogate(output[i])) throw Invalid("JSON Unicode surrogate"); } else if (Char.IsLowSurrogate(output[i])) throw Invalid("JSON Unicode surrogate"); } return output.ToString(); }
+                if (c < 0x20) throw Invalid("JSON string control");
                 if (c == '\\')
                 {
-                    if (position >= text.Length) throw LauncherWeeklyCalendar.Invalid("JSON escape");
+                    if (position >= text.Length) throw Invalid("JSON escape");
                     char e = text[position++];
                     switch (e)
                     {
                         case '"': c = '"'; break; case '\\': c = '\\'; break; case '/': c = '/'; break; case 'b': c = '\b'; break; case 'f': c = '\f'; break; case 'n': c = '\n'; break; case 'r': c = '\r'; break; case 't': c = '\t'; break;
-                        case 'u': if (position + 4 > text.Length) throw LauncherWeeklyCalendar.Invalid("JSON Unicode escape"); int code = 0; for (int i = 0; i < 4; i++) { char h = text[position++]; int x = h >= '0' && h <= '9' ? h - '0' : h >= 'a' && h <= 'f' ? h - 'a' + 10 : h >= 'A' && h <= 'F' ? h - 'A' + 10 : -1; if (x < 0) throw LauncherWeeklyCalendar.Invalid("JSON Unicode escape"); code = code * 16 + x; } c = (char)code; break;
-                        default: throw LauncherWeeklyCalendar.Invalid("JSON escape");
+                        case 'u': if (position + 4 > text.Length) throw Invalid("JSON Unicode escape"); int code = 0; for (int i = 0; i < 4; i++) { char h = text[position++]; int x = h >= '0' && h <= '9' ? h - '0' : h >= 'a' && h <= 'f' ? h - 'a' + 10 : h >= 'A' && h <= 'F' ? h - 'A' + 10 : -1; if (x < 0) throw Invalid("JSON Unicode escape"); code = code * 16 + x; } c = (char)code; break;
+                        default: throw Invalid("JSON escape");
                     }
                 }
                 output.Append(c);
             }
-            throw LauncherWeeklyCalendar.Invalid("Unclosed JSON string");
+            throw Invalid("Unclosed JSON string");
         }
-        private void Literal(string value) { if (position + value.Length > text.Length || string.CompareOrdinal(text, position, value, 0, value.Length) != 0) throw LauncherWeeklyCalendar.Invalid("JSON literal"); position += value.Length; }
+        private void Literal(string value) { if (position + value.Length > text.Length || string.CompareOrdinal(text, position, value, 0, value.Length) != 0) throw Invalid("JSON literal"); position += value.Length; }
         private bool Digit() { return position < text.Length && text[position] >= '0' && text[position] <= '9'; }
         private void Number()
         {
-            if (position < text.Length && text[position] == '-') position++; if (!Digit()) throw LauncherWeeklyCalendar.Invalid("JSON number");
+            if (position < text.Length && text[position] == '-') position++; if (!Digit()) throw Invalid("JSON number");
             // A leading zero ends the integer part, so "01" leaves "1" behind and fails later as a
             // syntax error.
             if (text[position] == '0') position++; else while (Digit()) position++;
-            if (position < text.Length && text[position] == '.') { position++; if (!Digit()) throw LauncherWeeklyCalendar.Invalid("JSON number"); while (Digit()) position++; }
-            if (position < text.Length && (text[position] == 'e' || text[position] == 'E')) { position++; if (position < text.Length && (text[position] == '+' || text[position] == '-')) position++; if (!Digit()) throw LauncherWeeklyCalendar.Invalid("JSON number"); while (Digit()) position++; }
+            if (position < text.Length && text[position] == '.') { position++; if (!Digit()) throw Invalid("JSON number"); while (Digit()) position++; }
+            if (position < text.Length && (text[position] == 'e' || text[position] == 'E')) { position++; if (position < text.Length && (text[position] == '+' || text[position] == '-')) position++; if (!Digit()) throw Invalid("JSON number"); while (Digit()) position++; }
         }
     }
 }
@@ -215,7 +215,7 @@ internal sealed class LauncherWeeklyEvent
         if (Date == null) return Weekdays.Contains((int)day.DayOfWeek == 0 ? 7 : (int)day.DayOfWeek);
         // A range counts on every day it overlaps. Friday 22:00 to Saturday 02:00 is on both days,
         // but a range that ends at Saturday 00:00 is not on Saturday.
-        if (EndDate != null) { DateTime start = Date.Value.Date + TimeSpan.Parse(TimeLocal, System.Globalization.CultureInfo.InvariantCulture); DateTime end = EndDate.Value.Date + TimeSpan.Parse(EndTimeLocal, System.Globalization.CultureInfo.InvariantCulture); return start < day.Date.AddDays(1) && end > day.Date; }
+        if (EndDate != null) { DateTime start = Date.Value.Date + TimeSpan.Parse(TimeLocal, CultureInfo.InvariantCulture); DateTime end = EndDate.Value.Date + TimeSpan.Parse(EndTimeLocal, CultureInfo.InvariantCulture); return start < day.Date.AddDays(1) && end > day.Date; }
         // A single date already lies on one of its weekdays, so only the date is compared.
         return Date.Value.Date == day.Date;
     }
