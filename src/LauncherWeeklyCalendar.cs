@@ -172,11 +172,11 @@ internal sealed class LauncherWeeklyCalendar
                 if (c == '\\')
                 {
                     if (position >= text.Length) throw Invalid("JSON escape");
-                    char e = text[position++];
-                    switch (e)
+                    char escaped = text[position++];
+                    switch (escaped)
                     {
                         case '"': c = '"'; break; case '\\': c = '\\'; break; case '/': c = '/'; break; case 'b': c = '\b'; break; case 'f': c = '\f'; break; case 'n': c = '\n'; break; case 'r': c = '\r'; break; case 't': c = '\t'; break;
-                        case 'u': if (position + 4 > text.Length) throw Invalid("JSON Unicode escape"); int code = 0; for (int i = 0; i < 4; i++) { char h = text[position++]; int x = h >= '0' && h <= '9' ? h - '0' : h >= 'a' && h <= 'f' ? h - 'a' + 10 : h >= 'A' && h <= 'F' ? h - 'A' + 10 : -1; if (x < 0) throw Invalid("JSON Unicode escape"); code = code * 16 + x; } c = (char)code; break;
+                        case 'u': if (position + 4 > text.Length) throw Invalid("JSON Unicode escape"); int code = 0; for (int i = 0; i < 4; i++) { char h = text[position++]; int digit = h >= '0' && h <= '9' ? h - '0' : h >= 'a' && h <= 'f' ? h - 'a' + 10 : h >= 'A' && h <= 'F' ? h - 'A' + 10 : -1; if (digit < 0) throw Invalid("JSON Unicode escape"); code = code * 16 + digit; } c = (char)code; break;
                         default: throw Invalid("JSON escape");
                     }
                 }
