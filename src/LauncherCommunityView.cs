@@ -84,7 +84,7 @@ internal sealed class LauncherCommunityView : IDisposable
         RectangleF panel = new RectangleF(44, 253, 746, 305);
         using (GraphicsPath path = LauncherDrawing.Round(panel, 12))
         {
-            using (SolidBrush brush = new SolidBrush(Color.FromArgb(246, 25, 22, 34))) g.FillPath(brush, path);
+            using (SolidBrush brush = new SolidBrush(Color.FromArgb(246, LauncherDrawing.Panel))) g.FillPath(brush, path);
             using (Pen pen = new Pen(Color.FromArgb(130, 109, 76, 130), 1)) g.DrawPath(pen, path);
         }
         LauncherDrawing.Text(g,
